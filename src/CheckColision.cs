@@ -33,11 +33,6 @@ public class CheckColision : MonoBehaviour
     {
         string col = colision.gameObject.name;
 
-        // Both fields are cleared on every contact, so a flag or reward is lost if another
-        // collision comes before the manager reads it.
-        should_end_episode = false;
-        reward = 0;
-
         if (col != "ground")
         {
             float speed = lastVelocity.magnitude;

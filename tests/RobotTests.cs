@@ -111,6 +111,22 @@ public class RobotTests
     }
 
     [Fact]
+    public void AGoalOrAHitSurvivesALaterContactInTheSameStep()
+    {
+        RobotAgent agent = FarHalfScene(true);
+        GameObject disk = GameObject.Find("Disk");
+        disk.SendMessage("OnCollisionEnter", new Collision(GameObject.Find("goal1") ?? new GameObject("goal1"), new Vector3(0, 0, -1)));
+        Program.Step(agent, 0, 0, "wall", new Vector3(-1, 0, 0));
+        Assert.Equal(1f, agent.StepReward, 5);
+        Assert.Equal(1, agent.CompletedEpisodes);
+
+        disk.transform.position = new Vector3(0.5f, 0.01f, 0.2f);
+        disk.SendMessage("OnCollisionEnter", new Collision(GameObject.Find("End-Effector"), new Vector3(0, 0, -1)));
+        Program.Step(agent, 0, 0, "ground", new Vector3(0, 1, 0));
+        Assert.Equal(0.2f, agent.StepReward, 5);
+    }
+
+    [Fact]
     public void WallsReflectTheDiskAndTheGroundDoesNot()
     {
         RobotAgent agent = Program.BuildScene(true);
