@@ -56,6 +56,15 @@ public static class Program
         return agent;
     }
 
+    /**Method Hit
+     * Brings the disk into contact with the object of that name, a new object where the scene lacks it
+     * @param normal Contact normal
+     */
+    public static void Hit(string name, Vector3 normal)
+    {
+        GameObject.Find("Disk").SendMessage("OnCollisionEnter", new Collision(GameObject.Find(name) ?? new GameObject(name), normal));
+    }
+
     /**Function Step
      * Makes one step: the disk's frame, the hit if any, the observations and the actions
      * @param hit Name of the object that the disk hits this step, or null
@@ -64,11 +73,10 @@ public static class Program
      */
     public static VectorSensor Step(RobotAgent agent, float left, float right, string hit, Vector3 normal)
     {
-        GameObject disk = GameObject.Find("Disk");
-        disk.SendMessage("Update");
+        GameObject.Find("Disk").SendMessage("Update");
         if (hit != null)
         {
-            disk.SendMessage("OnCollisionEnter", new Collision(GameObject.Find(hit) ?? new GameObject(hit), normal));
+            Hit(hit, normal);
         }
         VectorSensor sensor = new VectorSensor();
         agent.CollectObservations(sensor);

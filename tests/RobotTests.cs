@@ -8,7 +8,8 @@ using Xunit;
  */
 public class RobotTests
 {
-    private static readonly Vector3 no_normal = new Vector3(0, 0, 0);
+    private static readonly Vector3 zero = new Vector3(0, 0, 0);
+    private static readonly Vector3 far_half = new Vector3(0.5f, 0.01f, 0.2f);    // Off the reset's range, so a reset shows
 
     /**Function FarHalfScene
      * Builds the scene and places the disk in the far half, where only the drift term adds
@@ -16,7 +17,7 @@ public class RobotTests
     private static RobotAgent FarHalfScene(bool train)
     {
         RobotAgent agent = Program.BuildScene(train);
-        GameObject.Find("Disk").transform.position = new Vector3(0.5f, 0.01f, 0.2f);
+        GameObject.Find("Disk").transform.position = far_half;
         return agent;
     }
 
@@ -29,7 +30,7 @@ public class RobotTests
     public void ResetPlacesTheDiskTowardTheFarGoalAndTheArmAtRest()
     {
         RobotAgent agent = Program.BuildScene(true);
-        Program.Step(agent, 1, 1, null, no_normal);
+        Program.Step(agent, 1, 1, null, zero);
         GameObject.Find("End-Effector").transform.position = new Vector3(1, 1, 1);
         agent.OnEpisodeBegin();
 
@@ -52,7 +53,7 @@ public class RobotTests
         Vector3 disk = GameObject.Find("Disk").transform.position;
         Vector3 velocity = GameObject.Find("Disk").GetComponent<Rigidbody>().velocity;
 
-        VectorSensor sensor = Program.Step(agent, 0, 0, null, no_normal);
+        VectorSensor sensor = Program.Step(agent, 0, 0, null, zero);
 
         Assert.Equal(13, sensor.observations.Count);
         Assert.Equal(0.558f, sensor.observations[0], 3);
@@ -64,11 +65,11 @@ public class RobotTests
     public void ActionsAreClampedAndMappedToTheHingeTargets()
     {
         RobotAgent agent = Program.BuildScene(true);
-        Program.Step(agent, 1, -1, null, no_normal);
+        Program.Step(agent, 1, -1, null, zero);
         Assert.Equal(88f, Target("servo_left"));
         Assert.Equal(-80f, Target("servo_right"));
 
-        Program.Step(agent, 3, 0, null, no_normal);
+        Program.Step(agent, 3, 0, null, zero);
         Assert.Equal(88f, Target("servo_left"));
     }
 
@@ -78,12 +79,12 @@ public class RobotTests
         RobotAgent agent = FarHalfScene(true);
         Program.Step(agent, 0, 0, "End-Effector", new Vector3(0, 0, -1));
         Assert.Equal(0.2f, agent.StepReward, 5);
-        Program.Step(agent, 0, 0, null, no_normal);
+        Program.Step(agent, 0, 0, null, zero);
         Assert.Equal(0f, agent.StepReward, 5);
 
         Transform end_effector = GameObject.Find("End-Effector").transform;
         end_effector.position = end_effector.position - new Vector3(0.18f, 0, 0);
-        Program.Step(agent, 0, 0, null, no_normal);
+        Program.Step(agent, 0, 0, null, zero);
         Assert.Equal(-0.1f, agent.StepReward, 5);
 
         agent = FarHalfScene(false);
@@ -100,13 +101,13 @@ public class RobotTests
         Assert.Equal(1, agent.CompletedEpisodes);
         Assert.InRange(GameObject.Find("Disk").transform.position.x, -0.27f, 0.27f);
 
-        GameObject.Find("Disk").transform.position = new Vector3(0.5f, 0.01f, 0.2f);
+        GameObject.Find("Disk").transform.position = far_half;
         Program.Step(agent, 0, 0, "goal2", new Vector3(0, 0, 1));
         Assert.Equal(-1f, agent.StepReward, 5);
         Assert.Equal(2, agent.CompletedEpisodes);
 
-        GameObject.Find("Disk").GetComponent<Rigidbody>().velocity = no_normal;
-        Program.Step(agent, 0, 0, null, no_normal);
+        GameObject.Find("Disk").GetComponent<Rigidbody>().velocity = zero;
+        Program.Step(agent, 0, 0, null, zero);
         Assert.Equal(3, agent.CompletedEpisodes);
     }
 
@@ -114,14 +115,13 @@ public class RobotTests
     public void AGoalOrAHitSurvivesALaterContactInTheSameStep()
     {
         RobotAgent agent = FarHalfScene(true);
-        GameObject disk = GameObject.Find("Disk");
-        disk.SendMessage("OnCollisionEnter", new Collision(GameObject.Find("goal1") ?? new GameObject("goal1"), new Vector3(0, 0, -1)));
+        Program.Hit("goal1", new Vector3(0, 0, -1));
         Program.Step(agent, 0, 0, "wall", new Vector3(-1, 0, 0));
         Assert.Equal(1f, agent.StepReward, 5);
         Assert.Equal(1, agent.CompletedEpisodes);
 
-        disk.transform.position = new Vector3(0.5f, 0.01f, 0.2f);
-        disk.SendMessage("OnCollisionEnter", new Collision(GameObject.Find("End-Effector"), new Vector3(0, 0, -1)));
+        GameObject.Find("Disk").transform.position = far_half;
+        Program.Hit("End-Effector", new Vector3(0, 0, -1));
         Program.Step(agent, 0, 0, "ground", new Vector3(0, 1, 0));
         Assert.Equal(0.2f, agent.StepReward, 5);
     }
