@@ -260,9 +260,9 @@ public class RobotManager : MonoBehaviour
         hinge.spring = spring;
 
         hinge = Servo_motor_R.GetComponent<HingeJoint>();
-        JointSpring bound = hinge.spring;
-        bound.targetPosition = targetPositionR_rad;
-        hinge.spring = bound;
+        JointSpring spring_r = hinge.spring;
+        spring_r.targetPosition = targetPositionR_rad;
+        hinge.spring = spring_r;
     }
 
     /**Function CheckTerminationConditions
@@ -309,9 +309,9 @@ public class RobotManager : MonoBehaviour
         hinge.spring = spring;
 
         hinge = Servo_motor_R.GetComponent<HingeJoint>();
-        JointSpring bound = hinge.spring;
-        bound.targetPosition = targetPositionR_rad;
-        hinge.spring = bound;
+        JointSpring spring_r = hinge.spring;
+        spring_r.targetPosition = targetPositionR_rad;
+        hinge.spring = spring_r;
     }
 
     /**Method GetObservations
