@@ -248,20 +248,20 @@ public class RobotManager : MonoBehaviour
         GameObject.Find("End-Effector").transform.localRotation = Quaternion.Euler(0f, 36.352f, 0f);
 
         ////////  Reseting the robot in case it went out of range /////////
-        float targetPositionL_rad = map(0, -1, 1, -62,  88);
+        float targetPositionL_deg = map(0, -1, 1, -62,  88);
 
-        float targetPositionR_rad = map(0, -1, 1, -80,  70);
+        float targetPositionR_deg = map(0, -1, 1, -80,  70);
         
         HingeJoint hinge = Servo_motor_L.GetComponent<HingeJoint>();
         // JointSpring is a struct, so it is copied, edited, and assigned back. Changing the copy
         // alone would have no effect.
         JointSpring spring = hinge.spring;
-        spring.targetPosition = targetPositionL_rad;
+        spring.targetPosition = targetPositionL_deg;
         hinge.spring = spring;
 
         hinge = Servo_motor_R.GetComponent<HingeJoint>();
         JointSpring spring_r = hinge.spring;
-        spring_r.targetPosition = targetPositionR_rad;
+        spring_r.targetPosition = targetPositionR_deg;
         hinge.spring = spring_r;
     }
 
@@ -299,18 +299,18 @@ public class RobotManager : MonoBehaviour
         // [-62, 88] and the right to [-80, 70].
         angle_left = Mathf.Clamp(actionBuffers.ContinuousActions[0], -1f, 1f);
         angle_right = Mathf.Clamp(actionBuffers.ContinuousActions[1], -1f, 1f);
-        float targetPositionL_rad = map(angle_left, -1, 1, -62,  88);
+        float targetPositionL_deg = map(angle_left, -1, 1, -62,  88);
 
-        float targetPositionR_rad = map(angle_right, -1, 1, -80,  70);
+        float targetPositionR_deg = map(angle_right, -1, 1, -80,  70);
  
         HingeJoint hinge = Servo_motor_L.GetComponent<HingeJoint>();
         JointSpring spring = hinge.spring;
-        spring.targetPosition = targetPositionL_rad;
+        spring.targetPosition = targetPositionL_deg;
         hinge.spring = spring;
 
         hinge = Servo_motor_R.GetComponent<HingeJoint>();
         JointSpring spring_r = hinge.spring;
-        spring_r.targetPosition = targetPositionR_rad;
+        spring_r.targetPosition = targetPositionR_deg;
         hinge.spring = spring_r;
     }
 
