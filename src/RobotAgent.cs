@@ -43,16 +43,12 @@ public class RobotAgent : Agent
      */
     public override void OnActionReceived(ActionBuffers actionBuffers)
     {
-        // Starts at zero, so the step reward is just the manager's reward for this step.
-        float distanceToTarget = 0;
-
         // The action is applied before the reward is computed, so the reward reads the state left
         // by the previous physics step, not this action's result.
         manager.Act(actionBuffers);
-        distanceToTarget += manager.ComputeReward();
 
         // SetReward replaces any reward already given this step instead of adding to it.
-        SetReward(distanceToTarget);
+        SetReward(manager.ComputeReward());
 
         // Termination is checked after the reward, so the goal reward is delivered on the final
         // step.
