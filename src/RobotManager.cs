@@ -53,10 +53,9 @@ public class RobotManager : MonoBehaviour
         Vector3 endeffector_vel;
         Vector3 endeffector_vel_norm;
         Vector3 endeffector_curr_norm;
-        Vector3 v_disk_to_target, v_disk_to_endef;
+        Vector3 v_disk_to_endef;
 
-        float dist_disk_eff;
-        float dist_disk_target;
+        float displacement_eff;
 
         float cos_theta;
 
@@ -66,13 +65,7 @@ public class RobotManager : MonoBehaviour
         disk_pos = GameObject.Find("Disk").transform.position - GameObject.Find("ground").transform.position;
         target_pos = GameObject.Find("Goal1").transform.position - GameObject.Find("ground").transform.position;
 
-        // Despite its name, this is the end effector's drift from its reset position and feeds the
-        // r_aux_5 penalty.
-        dist_disk_eff = Vector3.Distance(endeffector_pos, init_pos_eff);
-        dist_disk_target = Vector3.Distance(endeffector_pos, disk_pos);
-        // Overwrites the previous line; only the disk-to-goal distance is kept, and it is not used
-        // below.
-        dist_disk_target = Vector3.Distance(target_pos, disk_pos);
+        displacement_eff = Vector3.Distance(endeffector_pos, init_pos_eff);
 
         endeffector_vel = End_effector.GetComponent<Rigidbody>().velocity;
         endeffector_vel_norm = endeffector_vel.normalized;
@@ -118,7 +111,7 @@ public class RobotManager : MonoBehaviour
             {
                 // With the disk in the far half, drift from the rest pose is penalized: 0.18 units
                 // of drift costs -0.1.
-                r_aux_5 = -0.1f*(dist_disk_eff / 0.18f);
+                r_aux_5 = -0.1f*(displacement_eff / 0.18f);
             }
             else
             {
