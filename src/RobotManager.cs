@@ -360,10 +360,7 @@ public class RobotManager : MonoBehaviour
      */
     private float direction(float disk_x, float disk_z, float ref_x, float ref_z)
     {
-        float delta_x = disk_x - ref_x;
-        // Atan2 returns degrees in (-180, 180] for the vector from the reference point to the
-        // first point.
-        float angle_des = Mathf.Atan2(disk_z - ref_z, delta_x) * Mathf.Rad2Deg;
-        return angle_des;
+        // In degrees, in (-180, 180], for the vector from the reference point to the first point.
+        return Mathf.Atan2(disk_z - ref_z, disk_x - ref_x) * Mathf.Rad2Deg;
     }
 }
