@@ -66,14 +66,14 @@ public static class Program
     }
 
     /**Function Step
-     * Makes one step: the disk's frame, the hit if any, the observations and the actions
+     * Makes one physics step: the disk's sample, the hit if any, the observations and the actions
      * @param hit Name of the object that the disk hits this step, or null
      * @param normal Contact normal of the hit
      * @return The observations collected this step
      */
     public static VectorSensor Step(RobotAgent agent, float left, float right, string hit, Vector3 normal)
     {
-        GameObject.Find("Disk").SendMessage("Update");
+        GameObject.Find("Disk").SendMessage("FixedUpdate");
         if (hit != null)
         {
             Hit(hit, normal);

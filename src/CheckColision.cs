@@ -16,12 +16,12 @@ public class CheckColision : MonoBehaviour
         disk = disk.GetComponent<Rigidbody>();
     }
 
-    /**Function Update
-     * Update the state of the disk at each frame
+    /**Function FixedUpdate
+     * Update the state of the disk at each physics step
      */
-    void Update()
+    void FixedUpdate()
     {
-        // Sampled every frame so the collision handler can reflect the velocity from before the
+        // Sampled every physics step so the collision handler can reflect the velocity from before the
         // contact, since the physics step may already have changed it.
         lastVelocity = disk.velocity;
     }

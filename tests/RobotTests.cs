@@ -139,5 +139,12 @@ public class RobotTests
         Program.Step(agent, 0, 0, "ground", new Vector3(0, 1, 0));
         Assert.Equal(-0.3f, disk.velocity.x, 5);
         Assert.Equal(0.4f, disk.velocity.z, 5);
+
+        // One rendered frame holding two physics steps, each with a bounce
+        GameObject.Find("Disk").SendMessage("Update");
+        Program.Step(agent, 0, 0, "wall", new Vector3(0, 0, -1));
+        Program.Step(agent, 0, 0, "wall", new Vector3(1, 0, 0));
+        Assert.Equal(0.3f, disk.velocity.x, 5);
+        Assert.Equal(-0.4f, disk.velocity.z, 5);
     }
 }
